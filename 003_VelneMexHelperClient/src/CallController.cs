@@ -32,7 +32,7 @@ public sealed class CallController : IAsyncDisposable
     {
         // Copies the caller's map with a case-insensitive comparer, so "lg" and "LG" both match.
         // Later edits to the caller's dictionary have no effect here.
-        _sources = new Dictionary<string, Func<ICallSource>>(sources, StringComparer.OrdinalIgnoreCase);
+        _sources = sources.ToDictionary(s => s.Key, s => s.Value, StringComparer.OrdinalIgnoreCase);
         _fake = fakeEnabled;
         _log = log ?? NullHelperLog.Instance;
     }

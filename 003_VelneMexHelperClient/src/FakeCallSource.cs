@@ -17,7 +17,7 @@ public sealed class FakeCallSource : ICallSource
 
     public event Action<string>? Ringing;
 
-    public Task<(bool ok, string message)> StartAsync(string id, string password, CancellationToken ct)
+    public Task<(bool Ok, string Message)> StartAsync(string id, string password, CancellationToken ct)
     {
         _on = true;
         return Task.FromResult((true, "시험용 가짜 수신"));

@@ -50,7 +50,7 @@ public sealed class HelperAgent
     private bool _hsBusy;
     private volatile bool _ending;       // 끝내는 중 — 새 일을 만들지 않는다
 
-    public AgentState State { get; private set; } = AgentState.Launching;
+    public AgentState State { get; private set; } = AgentState.Connecting;
     public string? StaffName { get; private set; }
     public string? Company { get; private set; }
 
