@@ -86,7 +86,7 @@ public sealed class RollingLog : IHelperLog
         }
     }
 
-    private static readonly Regex Launch = new(@"payone-gw:[^\s""']*", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+    private static readonly Regex Launch = new(HelperProtocol.UrlScheme + @":[^\s""']*", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
     /// <summary>
     /// Launch URLs are replaced whole first, then each key=value secret keeps its key. For example,
     /// "token=abc&amp;x=1" becomes "token=(숨김)&amp;x=1", because a value stops at '&amp;',
@@ -97,5 +97,5 @@ public sealed class RollingLog : IHelperLog
     /// <summary>
     /// Removes a launch URL, its token and a credential before a line is written (PDF SW-Launch).
     /// </summary>
-    public static string Scrub(string s) => Secret.Replace(Launch.Replace(s, "payone-gw:(숨김)"), m => m.Groups[1].Value + "=(숨김)");
+    public static string Scrub(string s) => Secret.Replace(Launch.Replace(s, HelperProtocol.UrlScheme + ":(숨김)"), m => m.Groups[1].Value + "=(숨김)");
 }

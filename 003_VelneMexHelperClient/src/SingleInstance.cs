@@ -1,6 +1,7 @@
 using System.IO.Pipes;
 using System.Security.Cryptography;
 using System.Text;
+using VelneMex.Helper.Core;
 
 namespace VelneMex.Helper.Client;
 
@@ -56,7 +57,7 @@ public static class InstanceMessage
             return null;
         }
         // Only the helper's own scheme is passed on, compared case-insensitively.
-        if (!url.StartsWith("payone-gw:", StringComparison.OrdinalIgnoreCase))
+        if (!url.StartsWith(HelperProtocol.UrlScheme + ":", StringComparison.OrdinalIgnoreCase))
         {
             return null;
         }
