@@ -134,7 +134,7 @@ internal sealed class LgUplusCallSource : ICallSource, IDisposable
     }
 
     /// <summary>STA 스레드를 띄우고 OCX 를 만들어 로그인.</summary>
-    public async Task<(bool Ok, string? Error)> StartAsync(string id, string password, CancellationToken ct)
+    public async Task<(bool Ok, string Message)> StartAsync(string id, string password, CancellationToken ct)
     {
         if (string.IsNullOrEmpty(id)) return (false, "LG U+ 계정이 없습니다.");
         if (!IsRegistered()) return (false, "LG U+ 전화 수신 프로그램(OCX)이 이 PC 에 설치되지 않았습니다.");

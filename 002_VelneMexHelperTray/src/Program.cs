@@ -36,7 +36,6 @@ internal static class Program
             log.Warn("처리 못 한 오류", e.ExceptionObject as Exception);
         };
 
-        Application.SetHighDpiMode(HighDpiMode.SystemAware);
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
 
@@ -55,7 +54,7 @@ internal static class Program
             bool first;
             // The probe is released at once; it only tells whether another copy runs. An
             // unreadable folder counts as a first start, so the hint still shows.
-            try { using var probe = SingleInstance.TryAcquire(name, store.Dir, listen: false); first = probe != null; }
+            try { using var probe = SingleInstance.TryAcquire(name, store.Dir, installerMutex: false); first = probe != null; }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { first = true; }
             if (first)
                 MessageBox.Show("PC 보조 프로그램은 웹 그룹웨어에 로그인하면 저절로 켜집니다.\n웹 화면에서 로그인하세요.", Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -76,7 +75,7 @@ internal static class Program
         // At worst 25 tries, each a 1 s send plus a 200 ms sleep, which is about 30 s.
         for (var attempt = 0; attempt < 25 && held == null && handoffError == null; attempt++) // 동시에 켜질 때를 위해 잠깐씩 다시 시도
         {
-            try { held = SingleInstance.TryAcquire(name, store.Dir, listen: true); }
+            try { held = SingleInstance.TryAcquire(name, store.Dir, installerMutex: true); }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
             {
                 log.Warn("시작 정보 파일을 쓰지 못함", ex);
