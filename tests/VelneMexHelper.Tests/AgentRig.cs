@@ -101,13 +101,13 @@ public sealed class AgentRig : IDisposable
         return peer;
     }
 
-    /// <summary>Moves the clock a second at a time until the task ends.</summary>
+    /// <summary>Moves the clock a second at a time, with time for the agent to act between, until the task ends.</summary>
     public async Task<T> AdvanceUntil<T>(Task<T> task)
     {
-        for (var i = 0; i < 400 && !task.IsCompleted; i++)
+        for (var i = 0; i < 300 && !task.IsCompleted; i++)
         {
             Time.Advance(TimeSpan.FromSeconds(1));
-            await Task.WhenAny(task, Task.Delay(25));
+            await Task.WhenAny(task, Task.Delay(100));
         }
         return await task.WaitAsync(FakeWeb.Timeout);
     }

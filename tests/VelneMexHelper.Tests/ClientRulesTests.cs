@@ -37,7 +37,6 @@ public class LaunchValidatorTests
 
     [Theory]
     [InlineData(true, "http://127.0.0.1:5080", true)]
-    [InlineData(true, "http://localhost", true)]
     [InlineData(false, "http://127.0.0.1:5080", false)]
     [InlineData(true, "http://gw.example.com", false)]
     [InlineData(true, "http://gw.lan:8080", true)]

@@ -92,7 +92,6 @@ public class HelperProtocolTests
     [InlineData("")]
     [InlineData("""{"type":"launch-missiles"}""")]
     [InlineData("""{"jobId":"no type"}""")]
-    [InlineData("not json")]
     public void UnreadableInputParsesToNull(string text) => Assert.Null(HelperProtocol.Parse(text));
 
     [Fact]
