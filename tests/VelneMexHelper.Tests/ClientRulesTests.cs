@@ -173,24 +173,15 @@ public class UrlProtocolTests
 
 public class CallControllerTests
 {
-    static CallController Controller() => new(() => throw new InvalidOperationException("OCX"), fakeEnabled: false);
-
-    [Fact]
-    public async Task NoAccountTurnsReceptionOffWithItsMessage()
+    [Theory]
+    [InlineData("LG", "", "계정이 없습니다")]
+    [InlineData("KT", "id", "지원하지 않습니다")]
+    public async Task NoAccountOrAnUnknownKindLeavesReceptionOffWithItsReason(string kind, string id, string reason)
     {
-        var calls = Controller();
-        await calls.ApplyAsync("LG", "", "pw", default);
+        var calls = new CallController(() => throw new InvalidOperationException("OCX"), fakeEnabled: false);
+        await calls.ApplyAsync(kind, id, "pw", default);
         Assert.Equal(("none", "off"), (calls.SourceName, calls.State));
-        Assert.Contains("계정이 없습니다", calls.Message);
-    }
-
-    [Fact]
-    public async Task UnknownKindIsNotSupportedAndOff()
-    {
-        var calls = Controller();
-        await calls.ApplyAsync("KT", "id", "pw", default);
-        Assert.Equal(("none", "off"), (calls.SourceName, calls.State));
-        Assert.Contains("지원하지 않습니다", calls.Message);
+        Assert.Contains(reason, calls.Message);
     }
 
     [Fact]
