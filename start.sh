@@ -49,6 +49,7 @@ for _ in $(seq 60); do
   kill -0 "${pids[-1]}" 2>/dev/null || { cat "$run/server.log"; exit 1; }
   sleep 0.5
 done
+[ -n "$launch" ] || { cat "$run/server.log"; exit 1; }
 echo "display $DISPLAY, server log $run/server.log, printer bytes $run/COM3.bin"
 
 cd "$exe_dir"

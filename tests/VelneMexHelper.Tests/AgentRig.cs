@@ -96,8 +96,7 @@ public sealed class AgentRig : IDisposable
         var peer = await Web.AcceptAsync();
         Assert.Equal("tok", (await peer.ExpectAsync<HelloMessage>()).Token);
         await peer.SendAsync(new WelcomeMessage { Resume = "r1", StaffName = "김직원", Company = "본사", PingSeconds = pingSeconds, OfflineExitSeconds = offlineExitSeconds });
-        var got = await peer.ReceiveAsync(default).WaitAsync(FakeWeb.Timeout);
-        Assert.IsType<StatusMessage>(got.Message);
+        await peer.ExpectAsync<StatusMessage>();
         return peer;
     }
 
