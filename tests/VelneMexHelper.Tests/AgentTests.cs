@@ -165,6 +165,25 @@ public class AgentLinkTests
     }
 
     [Fact]
+    public async Task ALaterLaunchBindsAgainWithItsTokenUntilTheAgentHasEnded()
+    {
+        using var rig = new AgentRig();
+        await rig.ConnectAsync();
+
+        Assert.True(rig.Agent.Launch(new LaunchTarget("tok2", rig.Web.Origin)));
+        var peer = await rig.Web.AcceptAsync();
+        var hello = await peer.ExpectAsync<HelloMessage>();
+        Assert.Equal(("tok2", null), (hello.Token, hello.Resume));
+        await peer.SendAsync(new WelcomeMessage { Resume = "r2", StaffName = "이직원", Company = "지점" });
+        await peer.ExpectAsync<StatusMessage>();
+        Assert.Equal((AgentState.Connected, "이직원"), (rig.Agent.State, rig.Agent.StaffName));
+
+        rig.Agent.RequestExit();
+        await rig.Run.WaitAsync(FakeWeb.Timeout);
+        Assert.False(rig.Agent.Launch(new LaunchTarget("tok3", rig.Web.Origin)));
+    }
+
+    [Fact]
     public async Task OfflinePastTheServersLimitEndsTheAgent()
     {
         using var rig = new AgentRig();

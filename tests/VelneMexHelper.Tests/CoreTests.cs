@@ -32,6 +32,16 @@ public class EscPosTests
         Assert.Throws<PrintFormatException>(() => EscPos.Build(ops));
 
     [Fact]
+    public void SafeLinesDropControlCharactersAndEndALineAtEachLineBreak()
+    {
+        const string text = "가\t나\u0007\r\nb\u0085\rc\u009F\u007F\nd\u001B";
+
+        Assert.Equal(["가 나", "b", "c", "d"], EscPos.SafeLines(text));
+        Assert.Equal("가 나 b c d", EscPos.SafeLine(text));
+        Assert.Equal([""], EscPos.SafeLines(null));
+    }
+
+    [Fact]
     public void Code128PacksEvenDigitsAsCodeCAndTheRestAsCodeB()
     {
         Assert.Equal([0x1D, 0x6B, 0x49, 4, 0x7B, (byte)'C', 12, 34], EscPos.Code128("1234"));
