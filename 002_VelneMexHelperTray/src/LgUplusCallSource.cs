@@ -171,6 +171,7 @@ internal sealed class LgUplusCallSource : ICallSource, IDisposable
         catch (Exception ex)
         {
             _log.Warn("LG U+ 로그인 오류", ex);
+            await StopAsync().ConfigureAwait(false);
             return (false, "LG U+ 로그인에 실패했습니다.");
         }
     }
@@ -230,11 +231,11 @@ internal sealed class LgUplusCallSource : ICallSource, IDisposable
     /// <summary>응답 없는 STA 스레드를 기다리지 않고 버림 — 이벤트 연결만 끊고 메시지 루프에 끝내기를 보냄.</summary>
     private void Abandon()
     {
-        if (_ctl != null) { _ctl.RingEvent -= OnRingEvent; _ctl.NetworkError -= OnNetworkError; }
+        if (_ctl != null) { _ctl.RingEvent -= OnRingEvent; _ctl.NetworkError -= OnNetworkError; _ctl.Notice -= OnNotice; }
         _ctl = null;
         _host?.Dispose();
         _host = null;
     }
 
-    public void Dispose() => StopAsync();
+    public void Dispose() => StopAsync().GetAwaiter().GetResult();
 }

@@ -268,6 +268,7 @@ sealed class TrayApp : ApplicationContext
 
     bool TrySave(PrinterSettings? printer)
     {
+        HelperConfigException failed;
         lock (_cfgGate)
         {
             var previous = _cfg.Printer;
@@ -283,10 +284,12 @@ sealed class TrayApp : ApplicationContext
                 // memory and disk agree.
                 _cfg.Printer = previous;
                 _log.Warn(ex.Message, ex.InnerException);
-                System.Windows.Forms.MessageBox.Show(ex.Message, "TELBENEX PC 보조 프로그램", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return false;
+                failed = ex;
             }
         }
+        // Shown outside the lock, so print and status jobs are not held while the box is open.
+        System.Windows.Forms.MessageBox.Show(failed.Message, "TELBENEX PC 보조 프로그램", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        return false;
     }
 
     async Task TestAsync(bool drawer)
