@@ -168,6 +168,8 @@ public sealed class HelperAgent
         var gen = ++_hsGen;
         var cts = CancellationTokenSource.CreateLinkedTokenSource(_ct);
         _hsCts = cts; _hsBusy = true;
+        // Taken here: CancelHandshake disposes the source, maybe before the task below runs.
+        var hsToken = cts.Token;
 
         var uri = token?.SocketUri ?? OriginPolicy.SocketUri(_origin!);
         var hello = token is not null
@@ -176,7 +178,7 @@ public sealed class HelperAgent
 
         _ = Task.Run(async () =>
         {
-            var res = await HandshakeAsync(uri, hello, cts.Token).ConfigureAwait(false);
+            var res = await HandshakeAsync(uri, hello, hsToken).ConfigureAwait(false);
             // TryWrite fails only once FinishAsync has completed the channel. In that case nobody
             // will read this result, so the connection is closed here. Results already queued
             // before completion are closed by the drain at the end of FinishAsync.
@@ -188,7 +190,7 @@ public sealed class HelperAgent
     private void CancelHandshake()
     {
         _hsGen++;                  // 도착한 답도 예전 답이 된다
-        _hsCts?.Cancel(); _hsCts = null; _hsBusy = false;   // 진행 중인 연결 시도를 취소한다
+        _hsCts?.Cancel(); _hsCts?.Dispose(); _hsCts = null; _hsBusy = false;   // 진행 중인 연결 시도를 취소한다
     }
 
     private async Task<AgentExit?> OnHandshakeDoneAsync(HsDoneEv ev)
@@ -200,7 +202,7 @@ public sealed class HelperAgent
             if (ev.Result.Conn is { } c) await DisposeConnAsync(c).ConfigureAwait(false);
             return null;
         }
-        _hsBusy = false; _hsCts = null;
+        _hsBusy = false; _hsCts?.Dispose(); _hsCts = null;
 
         return ev.Token is not null
             ? await OnTokenResultAsync(ev.Token, ev.Result).ConfigureAwait(false)
@@ -249,9 +251,10 @@ public sealed class HelperAgent
         // 전송 실패 — 연결이 있으면 무시하고, 처음이면 토큰을 한 번 더 쓴다
         _log.Warn("켜기 접속 실패", h.Error);
         if (_cur is not null) return null;
-        // The token is kept only when there is no resume to fall back on. TryReconnect uses it
-        // once. If that also fails, there is nothing left and the agent ends with reject-unknown.
-        if (_resume is null) { _pendingToken = t; _origin = t.Origin; }   // 한 번만 다시 쓴다
+        // The token is kept only on the first failure, when there is no resume to fall back on.
+        // TryReconnect uses it once. If that also fails, there is nothing left and the agent ends
+        // with reject-unknown.
+        if (_resume is null && _offlineSince is null) { _pendingToken = t; _origin = t.Origin; }   // 한 번만 다시 쓴다
         // The first failure goes through MarkOffline, which already schedules a retry. Later
         // failures only advance the backoff.
         if (_offlineSince is null) MarkOffline(); else ScheduleRetry();

@@ -38,9 +38,9 @@ public sealed class PrintService
     private readonly Queue<string> _order = new();
 
     /// <summary>
-    /// Longest one job may hold the helper. A print is normally under a second; the generous
+    /// Longest one job's reply may wait. A print is normally under a second; the generous
     /// limit covers a slow cut, and expiry turns "the printer stopped accepting bytes" into a
-    /// reply instead of a job that holds everything behind it.
+    /// reply. Jobs behind it still wait for the port until the port's own write gives up.
     /// </summary>
     public TimeSpan WriteTimeout { get; init; } = TimeSpan.FromSeconds(15);
 
@@ -151,17 +151,19 @@ public sealed class PrintService
         // The port lock is taken only after the bytes are built, so a job that fails formatting
         // never waits behind another.
         await _one.WaitAsync().ConfigureAwait(false);
+        Task? write = null;
         try
         {
             // WaitAsync throws TimeoutException after WriteTimeout, but the write itself is not
-            // cancelled.
-            await Task.Run(() => _port.Write(s.Port, s.Baud, bytes)).WaitAsync(WriteTimeout).ConfigureAwait(false);
+            // cancelled, so it keeps the port lock until it ends.
+            write = Task.Run(() => _port.Write(s.Port, s.Baud, bytes));
+            await write.WaitAsync(WriteTimeout).ConfigureAwait(false);
             _log.Info($"{what} 됨 ({s.Port}, {bytes.Length}바이트)");
             return new PrintedMessage { JobId = jobId, Ok = true };
         }
         catch (TimeoutException)
         {
-            // The OS write is abandoned rather than waited out.
+            // The reply does not wait for the OS write; the next job does.
             _log.Warn($"{what} 시간 초과 ({s.Port})");
             return Fail(jobId, $"프린터가 응답하지 않습니다({s.Port}). 일부만 출력됐을 수 있습니다.");
         }
@@ -180,7 +182,8 @@ public sealed class PrintService
         }
         finally
         {
-            _one.Release();
+            if (write is null || write.IsCompleted) _one.Release();
+            else _ = write.ContinueWith(_ => _one.Release(), TaskScheduler.Default);
         }
     }
 
