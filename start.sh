@@ -20,7 +20,7 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 
 dotnet build VelneMexHelper.slnx -nologo -v q -clp:ErrorsOnly
-exe_dir=$top/002_VelneMexHelperTray/bin/Debug/net48
+exe_dir=$top/VelneMex.Helper.Tray/bin/Debug/net48
 
 # On Windows the installer writes install.json; here the loopback origin of the stand-in server.
 settings=${XDG_DATA_HOME:-$HOME/.local/share}/Telbenex/GwHelper

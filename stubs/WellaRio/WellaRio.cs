@@ -1,5 +1,5 @@
 // Stand-in for Interop.WellaRio, the interop assembly that the call-manager OCX's type library
-// gives on Windows (tlbimp). Only the types that 004_AxWellaRio uses, so the wrapper builds where
+// gives on Windows (tlbimp). Only the types that AxWellaRio uses, so the wrapper builds where
 // the OCX is not installed; under Mono no COM object is ever created, so nothing here runs.
 namespace WellaRio {
 
