@@ -5,7 +5,7 @@ namespace VelneMex.Helper.Client;
 
 /// <summary>
 /// Opens the link to the web end (PDF FR-Helper-5).
-/// Injectable so <see cref="HelperSession"/> can be driven without a real WebSocket.
+/// Injectable so <see cref="HelperAgent"/> can be driven without a real WebSocket.
 /// </summary>
 public interface IHelperTransportFactory
 {
