@@ -28,7 +28,7 @@ public sealed class AgentOptions
     /// </summary>
     public TimeSpan HandshakeTimeout { get; init; } = TimeSpan.FromSeconds(15);
     public TimeSpan Tick { get; init; } = TimeSpan.FromSeconds(1);
-    /// <summary>서버가 hello/resumed에 담아 보낸 유휴 정책의 바탕. 서버 값을 받으면 덮어쓴다(설계 5.4.2).</summary>
+    /// <summary>서버가 welcome 에 담아 보낸 유휴 정책의 바탕. 서버 값을 받으면 덮어쓴다.</summary>
     public int DefaultPingSeconds { get; init; } = 20;
     /// <summary>
     /// In seconds; 300 is five minutes.

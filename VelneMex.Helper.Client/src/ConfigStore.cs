@@ -10,13 +10,13 @@ using System.Text.Json.Serialization;
 public sealed class HelperConfig
 {
     /// <summary>"이 PC 고유번호". 처음 실행할 때 한 번 만들어 고정한다. 지문이 아니라 PC 당 번호이며
-    /// 셋업 갱신으로 바뀌지 않는다(설계 3.2).</summary>
+    /// 셋업 갱신으로 바뀌지 않는다.</summary>
     public string DeviceId { get; set; } = "";
 
-    /// <summary>시험용 톱니. 화면의 번호를 넣어 수신을 재현해 본다(설계 8.2). 기본 끔.</summary>
+    /// <summary>시험용 톱니. 화면의 번호를 넣어 수신을 재현해 본다. 기본 끔.</summary>
     public bool DebugFakeCall { get; set; }
 
-    /// <summary>예전 전화 수신 프로그램 설정을 한 번 읽어 볼지 물었는가(설계 8.5). 답을 기억해 묻기를 멈춘다</summary>
+    /// <summary>예전 전화 수신 프로그램 설정을 한 번 읽어 볼지 물었는가. 답을 기억해 묻기를 멈춘다</summary>
     public bool LegacyImportAsked { get; set; }
 
     /// <summary>프린터 설정(자동 출력).</summary>
@@ -30,7 +30,7 @@ public sealed class HelperConfig
 /// <summary>설정 파일을 읽거나 쓰지 못했을 때(원인이 담긴다).</summary>
 public sealed class HelperConfigException(string message, Exception? inner = null) : Exception(message, inner);
 
-/// <summary>설정 파일(config.json) 읽기/쓰기. 설치 RW 위치(설계 3.2)나 사용자 data에 둔다.</summary>
+/// <summary>설정 파일(config.json) 읽기/쓰기. 설치 RW 위치나 사용자 data에 둔다.</summary>
 public sealed class ConfigStore
 {
     public const string ConfigFile = "config.json";
@@ -54,7 +54,7 @@ public sealed class ConfigStore
 
     /// <summary>
     /// 설정을 읽는다. 파일이 없거나 깨졌으면 새로 만들되, 기존 이름은 백업한다(깨졌을 때만).
-    /// OS 예외(잠김·권한·디스크)는 성공인 척하지 않고 원인이 담긴 예외로 올린다(설계 5.7·9.2.1).
+    /// OS 예외(잠김·권한·디스크)는 성공인 척하지 않고 원인이 담긴 예외로 올린다.
     /// </summary>
     public HelperConfig Load()
     {
@@ -123,7 +123,7 @@ public sealed class ConfigStore
         File.Move(tmp, path, overwrite: true);
     }
 
-    /// <summary>설치 단계가 쓴 install.json. 프로그램은 쓰지 않는다(설계 5.4.3).</summary>
+    /// <summary>설치 단계가 쓴 install.json. 프로그램은 쓰지 않는다.</summary>
     public InstallSettings LoadInstall()
     {
         var path = Path.Combine(Dir, InstallFile);
@@ -165,7 +165,7 @@ public sealed class ConfigStore
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { WriteIndented = true };
 }
 
-/// <summary>install.json. 허용 출처는 이 파일에서만 읽는다(설계 5.4.3).</summary>
+/// <summary>install.json. 허용 출처는 이 파일에서만 읽는다.</summary>
 public sealed class InstallSettings
 {
     // 정규화는 OriginPolicy가 맡는다.

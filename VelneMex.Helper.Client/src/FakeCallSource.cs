@@ -3,7 +3,7 @@ namespace VelneMex.Helper.Client;
 using VelneMex.Helper.Core;
 
 /// <summary>
-/// 회선에 걸지 않고 수신 경로를 시험하는 수단(담당 테스트 전용, 설계 8.2).
+/// 회선에 걸지 않고 수신 경로를 시험하는 수단(담당 테스트 전용).
 /// 일반 고객 실행에서는 쓰이지 않는다(시작은 시험용 톱니가 막는다).
 /// </summary>
 public sealed class FakeCallSource : ICallSource

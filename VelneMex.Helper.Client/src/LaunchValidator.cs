@@ -17,7 +17,7 @@ public sealed record LaunchTarget(string Token, string Origin)
 }
 
 /// <summary>
-/// Turns a launch URL into what it is allowed to launch (PDF FR-Helper-5, FR-Helper-6, SW-Launch).
+/// Turns a launch URL into what it is allowed to launch.
 ///
 /// This is the helper's one answer to "may I open this?". It parses only the launch URL shape,
 /// confines the origin to what the install recorded, and refuses anything else. Pure: no
@@ -46,7 +46,7 @@ public static class LaunchValidator
         {
             return (null, "웹 주소 형식이 맞지 않습니다.");
         }
-        // A token goes only to an origin the user chose at install (PDF SW-Launch).
+        // A token goes only to an origin the user chose at install.
         if (!OriginPolicy.IsAllowed(origin, install))
         {
             return (null, "허용되지 않은 웹 주소입니다. 설치 때 정한 웹 주소에서만 켜집니다.");
@@ -62,7 +62,7 @@ public static class LaunchValidator
 /// The line that keeps the helper from becoming "open a URL from anywhere to a local app".
 ///
 /// A decision about <b>strings only</b> — it neither connects nor touches Windows — so it is tested
-/// directly, cross-platform (PDF FR-Helper-6, SW-Launch).
+/// directly, cross-platform.
 /// </summary>
 public static class OriginPolicy
 {
@@ -115,7 +115,7 @@ public static class OriginPolicy
         {
             return allowed.Contains(normalizedOrigin);
         }
-        // Plain http is for a developer's own machine only (PDF FR-Helper-5).
+        // Plain http is for a developer's own machine only.
         return install.DevAllowHttp && (IsLoopback(normalizedOrigin) || allowed.Contains(normalizedOrigin));
     }
 

@@ -3,7 +3,7 @@ namespace VelneMex.Helper.Client;
 using System.Text;
 
 /// <summary>
-/// 예전 <c>Printer Viewer</c>의 설치 위치에 남은 <b>config.ini</b> 읽기 전용 어댑터(설계 8.5).
+/// 예전 <c>Printer Viewer</c>의 설치 위치에 남은 <b>config.ini</b> 읽기 전용 어댑터.
 /// 새 설정의 원본이 아니라 화면에 넣을 초깃값 후보일 뿐이다. 파일은 절대 쓰지 않는다.
 /// </summary>
 public static class LegacyIni

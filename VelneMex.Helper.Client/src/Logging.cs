@@ -5,7 +5,7 @@ using VelneMex.Helper.Core;
 namespace VelneMex.Helper.Client;
 
 /// <summary>
-/// Plain, human readable log (PDF FR-Helper-8).
+/// Plain, human readable log.
 /// </summary>
 public interface IHelperLog
 {
@@ -25,7 +25,7 @@ public sealed class NullHelperLog : IHelperLog
 
 /// <summary>
 /// The helper log. It is read by people, so it must never hold a launch URL, a token or a password
-/// — those are scrubbed here, not trusted to the caller (PDF FR-Helper-8, SW-Launch).
+/// — those are scrubbed here, not trusted to the caller.
 /// </summary>
 public sealed class RollingLog : IHelperLog
 {
@@ -95,7 +95,7 @@ public sealed class RollingLog : IHelperLog
     private static readonly Regex Secret = new(@"(?i)\b(t|token|resume|password|pw|cpw)=[^\s&""']*", RegexOptions.CultureInvariant);
 
     /// <summary>
-    /// Removes a launch URL, its token and a credential before a line is written (PDF SW-Launch).
+    /// Removes a launch URL, its token and a credential before a line is written.
     /// </summary>
     public static string Scrub(string s) => Secret.Replace(Launch.Replace(s, HelperProtocol.UrlScheme + ":(숨김)"), m => m.Groups[1].Value + "=(숨김)");
 }

@@ -16,7 +16,7 @@ public sealed class PrinterPortException : Exception
 /// <summary>
 /// Holds a COM port for one print job.
 ///
-/// The port is owned by the helper and never chosen by the web (PDF FR-Helper-4, SW-Local-Trust):
+/// The port is owned by the helper and never chosen by the web:
 /// the port and baud come from the settings the installer wrote, and the bytes are the already
 /// <see cref="PrintMessage.Ops">validated</see> ESC/POS ops. Writes to the port are serialized,
 /// so two concurrent jobs cannot interleave, and a printer that stops accepting bytes times out
@@ -89,7 +89,7 @@ public sealed class PrintService
     ///
     /// A link can drop and the web retries, so one job may arrive twice. The retry must get the
     /// original result and print nothing: a second print is two tickets, a second drawer kick is
-    /// cash handed out twice (PDF FR-Helper-4). A failure is cached as well — an unplugged
+    /// cash handed out twice. A failure is cached as well — an unplugged
     /// printer should not be retried by accident, and a real retry is the caller's to make with
     /// a new job id.
     /// </summary>

@@ -4,7 +4,7 @@ using VelneMex.Helper.Core;
 namespace VelneMex.Helper.Client;
 
 /// <summary>
-/// Opens the link to the web end (PDF FR-Helper-5).
+/// Opens the link to the web end.
 /// Injectable so <see cref="HelperAgent"/> can be driven without a real WebSocket.
 /// </summary>
 public interface IHelperTransportFactory
@@ -33,7 +33,7 @@ public interface IHelperTransport : IAsyncDisposable
 public readonly record struct Received(bool Closed, HelperMessage? Message);
 
 /// <summary>
-/// The connecting side of the helper link: a WebSocket to the web end (PDF FR-Helper-5).
+/// The connecting side of the helper link: a WebSocket to the web end.
 /// </summary>
 public sealed class WebSocketTransportFactory : IHelperTransportFactory
 {
@@ -126,7 +126,7 @@ public sealed class WebSocketTransport : IHelperTransport
                 ms.Write(buf, 0, r.Count);
                 if (ms.Length > 128 * 1024)
                 {
-                    return new Received(true, null); // too big: the link is closed (PDF SW-Local-Trust)
+                    return new Received(true, null); // too big: the link is closed
                 }
             }
             while (!r.EndOfMessage);
