@@ -13,7 +13,7 @@ namespace VelneMex.Helper.Client;
 public sealed record AgentExit(string Code, string Message)
 {
     /// <summary>외부 중단 종료와 거부 코드는 사용자에게 알림으로 전환된다.</summary>
-    public bool Notify => Code is "other-pc" or "switched" or "unavailable" or "server-stopping" or "offline" || Code.StartsWith("reject-", StringComparison.Ordinal);
+    public bool Notify => Code is ByeReason.OtherPc or ByeReason.Switched or ByeReason.Unavailable or ByeReason.ServerStopping or "offline" || Code.StartsWith("reject-", StringComparison.Ordinal);
 }
 
 /// <summary>에이전트 동작 설정.</summary>

@@ -415,7 +415,7 @@ public sealed class HelperAgent
                 _log.Info("서버가 끝내라고 함 (" + b.Reason + ")");
                 // "replaced" goes through LoseConnAsync, so the agent stays offline-with-retry
                 // instead of exiting.
-                if (b.Reason == "replaced")                          // 끝내지 않고 연결만 닫은 뒤 다시 접속한다
+                if (b.Reason == ByeReason.Replaced)                  // 끝내지 않고 연결만 닫은 뒤 다시 접속한다
                 { await LoseConnAsync("서버가 연결을 바꿈(replaced)").ConfigureAwait(false); break; }
                 return new AgentExit(b.Reason, ByeText(b));
             case RejectMessage rej:
@@ -468,8 +468,8 @@ public sealed class HelperAgent
     {
         CancelHandshake();
         // The bye is sent only on a live connection. A failed send still ends with user-exit.
-        if (_cur is not null) await TrySendAsync(new ByeMessage { Reason = "user-exit" }).ConfigureAwait(false);
-        return new AgentExit("user-exit", "보조 프로그램을 끝냈습니다.");
+        if (_cur is not null) await TrySendAsync(new ByeMessage { Reason = ByeReason.UserExit }).ConfigureAwait(false);
+        return new AgentExit(ByeReason.UserExit, "보조 프로그램을 끝냈습니다.");
     }
 
     /// <summary>틱 — 접속 끊김을 늦게라도 알아챈다. 서버 글이 없는 채 흐르는 시간으로 본다(다른 지표 없음).</summary>
@@ -610,14 +610,14 @@ public sealed class HelperAgent
         if (!string.IsNullOrWhiteSpace(b.Message)) return b.Message!;   // 글에 적힌 사람말이 있으면 그걸 쓴다
         return b.Reason switch
         {
-            "logout" => "웹에서 로그아웃해 PC 보조 프로그램을 끝냅니다.",
-            "signed-out" => "웹 로그인이 끝나 PC 보조 프로그램을 끝냅니다.",
-            "password" => "비밀번호가 바뀌어 PC 보조 프로그램을 끝냅니다.",
-            "browser-closed" => "웹 화면을 모두 닫아 PC 보조 프로그램을 끝냅니다.",
-            "other-pc" => "같은 직원이 다른 PC 에서 보조 프로그램을 켜서 이 PC 는 끝냅니다.",
-            "switched" => "이 PC 에서 다른 직원이 로그인해 끝냅니다.",
-            "unavailable" => "같은 이름 직원이 있어 PC 보조 프로그램을 쓸 수 없습니다.",
-            "server-stopping" => "웹 서버가 멈춰 PC 보조 프로그램을 끝냅니다.",
+            ByeReason.Logout => "웹에서 로그아웃해 PC 보조 프로그램을 끝냅니다.",
+            ByeReason.SignedOut => "웹 로그인이 끝나 PC 보조 프로그램을 끝냅니다.",
+            ByeReason.Password => "비밀번호가 바뀌어 PC 보조 프로그램을 끝냅니다.",
+            ByeReason.BrowserClosed => "웹 화면을 모두 닫아 PC 보조 프로그램을 끝냅니다.",
+            ByeReason.OtherPc => "같은 직원이 다른 PC 에서 보조 프로그램을 켜서 이 PC 는 끝냅니다.",
+            ByeReason.Switched => "이 PC 에서 다른 직원이 로그인해 끝냅니다.",
+            ByeReason.Unavailable => "같은 이름 직원이 있어 PC 보조 프로그램을 쓸 수 없습니다.",
+            ByeReason.ServerStopping => "웹 서버가 멈춰 PC 보조 프로그램을 끝냅니다.",
             _ => "PC 보조 프로그램을 끝냅니다.",
         };
     }

@@ -127,7 +127,7 @@ public static class OriginPolicy
         // UriBuilder fills in the scheme's default port, which the check below compares against.
         var b = new UriBuilder(normalizedOrigin);
         b.Scheme = b.Scheme == Uri.UriSchemeHttps ? "wss" : "ws";
-        b.Path = "/Helper/ws";
+        b.Path = HelperProtocol.SocketPath;
         if ((b.Scheme == "wss" && b.Port == 443) || (b.Scheme == "ws" && b.Port == 80))
         {
             b.Port = -1;

@@ -159,7 +159,7 @@ public sealed class SingleInstance : IDisposable
         {
             // Not initially owned: only the existence of the name tells an installer a helper is
             // running.
-            try { shield = new Mutex(false, "Local\\PayoneGwHelperRunning"); }
+            try { shield = new Mutex(false, "Local\\" + InstallerMutexName); }
             catch (Exception) { shield = null; }
         }
         return new SingleInstance(name, pipe, nonce, mutex, shield);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using VelneMex.Helper.Core;
 
 namespace VelneMex.Helper.Client;
 
@@ -9,7 +10,7 @@ namespace VelneMex.Helper.Client;
 /// </summary>
 public static class UrlProtocol
 {
-    public const string KeyPath = @"Software\Classes\telbenex-gw";
+    public const string KeyPath = @"Software\Classes\" + HelperProtocol.UrlScheme;
     public const string Description = "URL:TELBENEX 그룹웨어 PC 보조 프로그램";
 
     /// <summary>shell\open\command 기본값 형식 — 인용된 exe 경로 + 브라우저가 URL을 넘기는 %1.</summary>
@@ -64,5 +65,5 @@ public static class UrlProtocol
     /// <summary>명령줄 인수(첫 실행의 %1)에서 telbenex-gw: URL을 찾는다 — 앞뒤 공백·인용부호는 떼어낸 값으로 판별. 없으면 null.</summary>
     public static string? FindLaunchArg(IEnumerable<string> args) =>
         args.Select(a => a.Trim().Trim('"')).FirstOrDefault(a =>
-            a.StartsWith("telbenex-gw:", StringComparison.OrdinalIgnoreCase));
+            a.StartsWith(HelperProtocol.UrlScheme + ":", StringComparison.OrdinalIgnoreCase));
 }

@@ -124,7 +124,7 @@ public sealed class WebSocketTransport : IHelperTransport
                     return new Received(true, null);
                 }
                 ms.Write(buf, 0, r.Count);
-                if (ms.Length > 128 * 1024)
+                if (ms.Length > HelperProtocol.MaxMessageBytes)
                 {
                     return new Received(true, null); // too big: the link is closed
                 }
