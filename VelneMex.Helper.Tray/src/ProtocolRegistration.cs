@@ -15,13 +15,13 @@ internal static class ProtocolRegistration
         try
         {
             string? current;
-            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Classes\telbenex-gw\shell\open\command"))
+            using (var key = Registry.CurrentUser.OpenSubKey(UrlProtocol.KeyPath + @"\shell\open\command"))
                 current = key?.GetValue("") as string;
 
             if (!UrlProtocol.NeedsRegistration(current, File.Exists, exe, UrlProtocol.DefaultInstallDir())) return;
 
-            using var k = Registry.CurrentUser.CreateSubKey(@"Software\Classes\telbenex-gw");
-            k.SetValue("", "URL:TELBENEX 그룹웨어 PC 보조 프로그램");
+            using var k = Registry.CurrentUser.CreateSubKey(UrlProtocol.KeyPath);
+            k.SetValue("", UrlProtocol.Description);
             // Windows treats the key as a link scheme only when this value exists; its data stays
             // empty.
             k.SetValue("URL Protocol", "");

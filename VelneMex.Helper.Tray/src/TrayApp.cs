@@ -60,7 +60,7 @@ sealed class TrayApp : ApplicationContext
         _icon = new NotifyIcon
         {
             Icon = LoadIcon(),
-            Text = "TELBENEX PC 보조 프로그램",
+            Text = Program.Title,
             ContextMenuStrip = _menu,
             Visible = true,
         };
@@ -140,7 +140,7 @@ sealed class TrayApp : ApplicationContext
         var printer = CurrentPrinter();
         _miPrinter.Text = "영수증 출력: " + (printer.Enabled ? "사용" : "사용 안 함")
             + (printer.Port.Length > 0 ? $" ({printer.Port}, {printer.Baud})" : " (포트 없음)");
-        var tip = "TELBENEX PC 보조 프로그램 — " + _miState.Text;
+        var tip = Program.Title + " — " + _miState.Text;
         // The tray tooltip is cut to 63 characters.
         _icon.Text = tip.Length > 63 ? tip.Substring(0, 63) : tip;
     }
@@ -161,7 +161,7 @@ sealed class TrayApp : ApplicationContext
         if (target == null)
         {
             _log.Warn("켜기 거절: " + error, null);
-            Balloon("TELBENEX PC 보조 프로그램", error, ToolTipIcon.Warning);
+            Balloon(Program.Title, error, ToolTipIcon.Warning);
             return;
         }
         // When ending, or when the agent does not take the request, the URL is kept so the program
@@ -191,7 +191,7 @@ sealed class TrayApp : ApplicationContext
         _log.Info("보조 프로그램 끝 (" + exit.Code + ")");
         if (exit.Notify)
         {
-            Balloon("TELBENEX PC 보조 프로그램", exit.Message, ToolTipIcon.Warning);
+            Balloon(Program.Title, exit.Message, ToolTipIcon.Warning);
             // Quitting waits 4 seconds so the warning balloon is seen before the icon is hidden.
             var t = new System.Windows.Forms.Timer { Interval = 4000 };
             t.Tick += (_, _) =>
@@ -217,7 +217,7 @@ sealed class TrayApp : ApplicationContext
         if (_ending) return;
         if (System.Windows.Forms.MessageBox.Show(
             "PC 보조 프로그램을 끝낼까요?\n끝내면 영수증 출력·돈통·전화 수신 팝업이 안 됩니다.\n(웹 화면 위쪽 띠의 [다시 켜기]로 다시 켤 수 있습니다.)",
-            "TELBENEX PC 보조 프로그램", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)
+            Program.Title, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)
             == DialogResult.Yes)
             _agent.RequestExit();
     }
@@ -226,10 +226,10 @@ sealed class TrayApp : ApplicationContext
     {
         var install = _store.LoadInstall();
         System.Windows.Forms.MessageBox.Show(
-            $"TELBENEX PC 보조 프로그램\n판 {Program.AppVersion}\n\n설정 폴더: {_store.Dir}\n허용 웹 주소 {install.AllowedOrigins.Count}곳"
+            $"{Program.Title}\n판 {Program.AppVersion}\n\n설정 폴더: {_store.Dir}\n허용 웹 주소 {install.AllowedOrigins.Count}곳"
             + (install.DevAllowHttp ? "\n(개발 설정: http 허용)" : "")
             + (install.LoadError != null ? "\n" + install.LoadError : ""),
-            "TELBENEX PC 보조 프로그램", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            Program.Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
     void OpenSettings()
@@ -257,7 +257,7 @@ sealed class TrayApp : ApplicationContext
         var answer = System.Windows.Forms.MessageBox.Show(
             "예전 그룹웨어 프로그램의 영수증 프린터 설정을 찾았습니다.\n\n"
             + $"영수증 출력: {(printer.Enabled ? "사용" : "사용 안 함")}\n포트: {(printer.Port.Length > 0 ? printer.Port : "(없음)")}\n속도: {printer.Baud}\n\n이 값으로 쓸까요?",
-            "TELBENEX PC 보조 프로그램", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            Program.Title, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
         // TrySave(null) still writes LegacyImportAsked, so a "No" is remembered too. Only a saved
         // "Yes" goes on to notify and refresh.
         if (!TrySave(answer == DialogResult.Yes ? printer.Sanitized() : null) || answer != DialogResult.Yes) return;
@@ -288,7 +288,7 @@ sealed class TrayApp : ApplicationContext
             }
         }
         // Shown outside the lock, so print and status jobs are not held while the box is open.
-        System.Windows.Forms.MessageBox.Show(failed.Message, "TELBENEX PC 보조 프로그램", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        System.Windows.Forms.MessageBox.Show(failed.Message, Program.Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         return false;
     }
 
