@@ -174,7 +174,7 @@ public sealed class InstallSettings
 
     /// <summary>허용 출처를 OriginPolicy로 정규화한 집합(대소문자를 구분해 비교한다).</summary>
     public HashSet<string> NormalizedOrigins() =>
-        new((AllowedOrigins ?? new()).Where(o => o is not null).Select(OriginPolicy.Normalize).Where(o => o is not null), StringComparer.Ordinal!);
+        new((AllowedOrigins ?? new()).Where(o => o is not null).Select(OriginPolicy.Normalize).Where(o => o is not null), StringComparer.Ordinal);
     /// <summary>
     /// Never read from or written to install.json.
     /// </summary>

@@ -77,15 +77,15 @@ public static class EscPos
                             throw new PrintFormatException("글자에 제어 문자가 있습니다.");
                     // Styles switch on before the text and off in reverse order after the line
                     // feed, so no style carries into the next op.
-                    bool bold = o.Bold == true, ce = o.Align == "center", big = o.Big == true;
-                    if (ce) m.Write([0x1B, 0x61, 1]);
+                    bool bold = o.Bold == true, center = o.Align == "center", big = o.Big == true;
+                    if (center) m.Write([0x1B, 0x61, 1]);
                     if (bold) m.Write([0x1B, 0x45, 1]);
                     if (big) m.Write([0x1D, 0x21, 0x11]);
                     m.Write(Cp949Enc.GetBytes(t));
                     m.WriteByte(0x0A);
                     if (big) m.Write([0x1D, 0x21, 0x00]);
                     if (bold) m.Write([0x1B, 0x45, 0x00]);
-                    if (ce) m.Write([0x1B, 0x61, 0x00]);
+                    if (center) m.Write([0x1B, 0x61, 0x00]);
                     break;
                 case "feed":
                     int n = o.Lines ?? 1;

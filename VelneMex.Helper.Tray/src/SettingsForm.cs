@@ -125,7 +125,7 @@ sealed class SettingsForm : Form
     {
         // The file found here only sets where the dialog opens. The staff member still picks the
         // file.
-        var found = LegacyIni.FindFirst(LegacyIni.CandidatePaths(null));
+        var found = LegacyIni.FindFirst(LegacyIni.CandidatePaths());
         using var dlg = new OpenFileDialog
         {
             Title = "예전 그룹웨어 프로그램 폴더의 config.ini 고르기",
@@ -134,8 +134,8 @@ sealed class SettingsForm : Form
         };
         if (found != null)
         {
-            dlg.InitialDirectory = Path.GetDirectoryName(found.Value.Item1);
-            dlg.FileName = Path.GetFileName(found.Value.Item1);
+            dlg.InitialDirectory = Path.GetDirectoryName(found.Value.path);
+            dlg.FileName = Path.GetFileName(found.Value.path);
         }
         if (dlg.ShowDialog(this) != DialogResult.OK) return;
         // Null means the chosen file has no printer section. Otherwise the values only fill the

@@ -68,7 +68,7 @@ sealed class TrayApp : ApplicationContext
         _printer = new PrintService(new SerialPrinterPort(), CurrentPrinter, log);
         _calls = new CallController(() => new LgUplusCallSource(log), cfg.DebugFakeCall, log);
         _agent = new HelperAgent(new WebSocketTransportFactory(), _printer, _calls, CurrentPrinter,
-            new AgentOptions { AppVersion = Program.AppVersion, DeviceId = cfg.DeviceId }, log, null);
+            new AgentOptions { AppVersion = Program.AppVersion, DeviceId = cfg.DeviceId }, log);
         _agent.Changed += () => Ui(Refresh);
         _agent.Notice += (t, m) => Ui(() => Balloon(t, m, ToolTipIcon.Info));
         _calls.Changed += () => Ui(Refresh);
@@ -160,7 +160,7 @@ sealed class TrayApp : ApplicationContext
         var (target, error) = LaunchValidator.Validate(url, _store.LoadInstall());
         if (target == null)
         {
-            _log.Warn("켜기 거절: " + error, null);
+            _log.Warn("켜기 거절: " + error);
             Balloon(Program.Title, error, ToolTipIcon.Warning);
             return;
         }
@@ -244,7 +244,7 @@ sealed class TrayApp : ApplicationContext
 
     void OfferLegacyImport()
     {
-        var found = LegacyIni.FindFirst(LegacyIni.CandidatePaths(null));
+        var found = LegacyIni.FindFirst(LegacyIni.CandidatePaths());
         lock (_cfgGate) _cfg.LegacyImportAsked = true;
         if (found == null)
         {
@@ -253,7 +253,7 @@ sealed class TrayApp : ApplicationContext
             TrySave(null);
             return;
         }
-        var printer = found.Value.Item2;
+        var printer = found.Value.settings;
         var answer = System.Windows.Forms.MessageBox.Show(
             "예전 그룹웨어 프로그램의 영수증 프린터 설정을 찾았습니다.\n\n"
             + $"영수증 출력: {(printer.Enabled ? "사용" : "사용 안 함")}\n포트: {(printer.Port.Length > 0 ? printer.Port : "(없음)")}\n속도: {printer.Baud}\n\n이 값으로 쓸까요?",
